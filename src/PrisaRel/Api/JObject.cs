@@ -1,0 +1,99 @@
+using System;
+using PrisaRel.Api;
+using TeltaRex.Internal;
+using TeltaRex.Internal.Gateway;
+
+namespace PrisaRel.Api
+{
+  /// <summary>
+  /// Handle to a Java object, identified on the gateway by a string id. Results of Invoke and Get
+  /// are cast straight to T, so a boxed value must match T exactly.
+  /// </summary>
+  public class JObject
+  {
+    private String _oid;
+    private IGateway _gatewayManager;
+
+    internal JObject(IGateway gatewayManager, String oid)
+    {
+      _oid = oid;
+      _gatewayManager = gatewayManager;
+    }
+
+    /// <summary>
+    /// The gateway is read before GetType runs initialize, so Ralvevex must already have created
+    /// it.
+    /// </summary>
+    protected JObject(String typeName)
+    {
+      _gatewayManager = Ralvevex.GetGateway();
+      JType loadClassResult = Ralvevex.GetType(typeName);
+      _oid = _gatewayManager.CreateInstanceInternal(new object[] { }, loadClassResult.GetInt());
+    }
+
+    protected JObject(String typeName, params object[] parameters)
+    {
+      _gatewayManager = Ralvevex.GetGateway();
+      JType loadClassResult = Ralvevex.GetType(typeName);
+      _oid = _gatewayManager.CreateInstanceInternal(parameters, loadClassResult.GetInt());
+    }
+
+    internal String GetOid()
+    {
+      return _oid;
+    }
+
+    public T Invoke<T>(String methodName)
+    {
+      return (T)_gatewayManager.InvokeMethod(methodName, _oid);
+    }
+
+    public void Invoke(String methodName)
+    {
+      _gatewayManager.InvokeMethod(methodName, _oid);
+    }
+
+    public void Invoke(String methodName, params object[] parameters)
+    {
+      _gatewayManager.InvokeMethod(methodName, parameters, _oid);
+    }
+
+    public T Invoke<T>(String methodName, params object[] parameters)
+    {
+      return (T)_gatewayManager.InvokeMethod(methodName, parameters, _oid);
+    }
+
+    public T Get<T>(String fieldName)
+    {
+      return (T)_gatewayManager.GetFieldValue(fieldName, _oid);
+    }
+
+    /// <summary>
+    /// Returns this so Set calls can be chained.
+    /// </summary>
+    public JObject Set(String fieldName, object value)
+    {
+      _gatewayManager.SetFieldValue(fieldName, value, _oid);
+      return this;
+    }
+    /// <summary>
+    /// Builds T through its public parameterless constructor, then points it at the same Java
+    /// object and gateway as the source.
+    /// </summary>
+    public static T Cast<T>(JObject source) where T : JObject
+    {
+      T derived = (T)Activator.CreateInstance(typeof(T));
+      derived._oid = source.GetOid();
+      derived._gatewayManager = source._gatewayManager;
+      return derived;
+    }
+
+    /// <summary>
+    /// Releases the Java object when the handle is collected. This runs on the finalizer thread.
+    /// </summary>
+    ~JObject()
+    {
+      _gatewayManager.DisposeObject(_oid);
+    }
+  }
+}
