@@ -45,4 +45,20 @@ namespace TeltaRex.ActivationService {
 
   [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.7.3056.0")]
   public delegate void DefineCompanyCustomerPromoIntlCompletedEventHandler(object sender, DefineCompanyCustomerPromoIntlCompletedEventArgs e);
+
+  // The event arguments the delegates above name.
+  public class VerifyUserCompletedEventArgs : System.EventArgs { }
+  public class CheckRunCompletedEventArgs : System.EventArgs { }
+  public class ActivateCompletedEventArgs : System.EventArgs { }
+  public class ActivateDemoCompletedEventArgs : System.EventArgs { }
+  public class ActivateUpdateCompletedEventArgs : System.EventArgs { }
+  public class GetDefaultCurrencyCompletedEventArgs : System.EventArgs { }
+  public class RegisterDemoCustomerCompletedEventArgs : System.EventArgs { }
+  public class RegisterRalvevexDemoCustomerKeyCompletedEventArgs : System.EventArgs { }
+  public class RegisterRalvevexDemoCustomerCompletedEventArgs : System.EventArgs { }
+  public class GetUserProxyCompletedEventArgs : System.EventArgs { }
+  public class GetCurrentPricePromoIntlCompletedEventArgs : System.EventArgs { }
+  public class GetVatRateCompletedEventArgs : System.EventArgs { }
+  public class DefineCustomerPromoIntlCompletedEventArgs : System.EventArgs { }
+  public class DefineCompanyCustomerPromoIntlCompletedEventArgs : System.EventArgs { }
 }

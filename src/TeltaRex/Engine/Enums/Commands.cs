@@ -45,5 +45,6 @@ namespace TeltaRex.Engine.Enums {
     createEnum = 39,
     invokeExplicitInterfaceMethod = 40,
     invokeMethodAndCache = 41,
+    classReferenceFromBasicNameSpace = 42,
   }
 }

@@ -22,7 +22,7 @@ namespace TeltaRex.Internal.Gateway
         public GatewayManager(
             ConnectionType connectionType, string javaHome, int permGenMB, int maxHeapSize, String[] systemClassLoaderJars)
         {
-            if (connectionType == ConnectionType.Jni)
+            if (connectionType == ConnectionType.JNI)
             {
                 _protocol = new BinaryStreamProtocol(new JniConnection(javaHome, permGenMB, maxHeapSize, systemClassLoaderJars), null, this);
             }
@@ -297,8 +297,8 @@ namespace TeltaRex.Internal.Gateway
             if (msg.MessageTypeId == 34)
             {
                 cacheId = (int)msg.Parameters[msg.Parameters.Length - 1];
-                var objs = new JObject[msg.Parameters.Length];
-                for (var i = 0; i < msg.Parameters.Length; i++)
+                var objs = new JObject[msg.Parameters.Length - 1];
+                for (var i = 0; i < msg.Parameters.Length - 1; i++)
                 {
                     var param = msg.Parameters[i];
                     if (param is JObject)
