@@ -43,16 +43,18 @@ namespace PrisaRel.Tests
     }
 
     /// <summary>
-    /// Runs the action in an AppDomain of its own, where Ralvevex starts afresh; it hands results
-    /// back with AppDomain.CurrentDomain.SetData. Returns the domain's data for the given names.
+    /// Runs the action in an AppDomain of its own, where Ralvevex starts afresh. The action reads
+    /// the input with AppDomain.CurrentDomain.GetData("input") and sets "output" to what it hands
+    /// back.
     /// </summary>
-    public static Dictionary<string, object> InNewDomain(CrossAppDomainDelegate action, params string[] names)
+    public static object[] InNewDomain(string input, CrossAppDomainDelegate action)
     {
       var domain = AppDomain.CreateDomain("Ralvevex test", null, new AppDomainSetup { ApplicationBase = Folder });
       try
       {
+        domain.SetData("input", input);
         domain.DoCallBack(action);
-        return names.ToDictionary(n => n, n => domain.GetData(n));
+        return (object[])domain.GetData("output");
       }
       finally
       {

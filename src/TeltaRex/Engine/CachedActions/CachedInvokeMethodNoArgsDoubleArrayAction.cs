@@ -65,18 +65,19 @@ namespace TeltaRex.Engine.CachedActions
                 var retVal = new object[refparamcount];
                 var resultObj = mi.Invoke(targetObject, paramsArrayWithRefs);
                 var arr_idx = 0;
-                for (int i = 2; i < parameters.Length; i++)
+                // The arguments start at index 0 here, so argument i is slot i of the invoke array.
+                for (int i = 0; i < parameters.Length; i++)
                 {
                     var paramAsRef = parameters[i] as ByRefArgument;
                     if (paramAsRef != null)
                     {
                         if (paramAsRef.LocalObjectReference)
                         {
-                            context.ReplaceObject(paramAsRef.ObjectId, paramsArrayWithRefs[i - 2]);
+                            context.ReplaceObject(paramAsRef.ObjectId, paramsArrayWithRefs[i]);
                         }
                         else
                         {
-                            retVal[arr_idx] = paramsArrayWithRefs[i - 2];
+                            retVal[arr_idx] = paramsArrayWithRefs[i];
                         }
                         arr_idx++;
                     }
