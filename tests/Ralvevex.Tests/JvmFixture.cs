@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using PrisaRel;
 using PrisaRel.Api;
 using Xunit;
 using Xunit.Abstractions;

@@ -77,14 +77,14 @@ namespace TeltaRex.Gateway.Communication.Connections.Jni
     private readonly VmCall _destroyJavaVM, _detachCurrentThread;
     private readonly AttachThread _attachCurrentThreadAsDaemon;
     private readonly GetEnv _getEnv;
-    private DeleteLocalRef _deleteLocalRef;
-    private CallStaticObjectMethodA _callStaticObjectMethodA;
-    private NewByteArray _newByteArray;
-    private GetArrayLength _getArrayLength;
-    private ByteArrayRegion _getByteArrayRegion, _setByteArrayRegion;
-    private ExceptionCheck _exceptionCheck;
-    private ExceptionClear _exceptionClear;
-    private IntPtr _jvmSide, _execute;
+    private readonly DeleteLocalRef _deleteLocalRef;
+    private readonly CallStaticObjectMethodA _callStaticObjectMethodA;
+    private readonly NewByteArray _newByteArray;
+    private readonly GetArrayLength _getArrayLength;
+    private readonly ByteArrayRegion _getByteArrayRegion, _setByteArrayRegion;
+    private readonly ExceptionCheck _exceptionCheck;
+    private readonly ExceptionClear _exceptionClear;
+    private readonly IntPtr _jvmSide, _execute;
 
     /// <summary>
     /// Starts the JVM with -Xmx maxHeapSize MB, -XX:MaxMetaspaceSize permGenMB MB (perm gen's
