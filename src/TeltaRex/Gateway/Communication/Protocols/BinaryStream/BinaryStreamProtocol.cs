@@ -31,7 +31,10 @@ namespace TeltaRex.Gateway.Communication.Protocols.BinaryStream
       }
       connection.MessageArrived += command => Encode(CommandToProcess(Decode((byte[])command)));
       connection.GetValueByIndexWiredEvent += (oid, index) =>
-        Encode(GetIndexByValueWiredProcess(Encoding.UTF8.GetString(oid), Decode(index).Parameters[0]));
+      {
+        var position = 0;
+        return Encode(GetIndexByValueWiredProcess(Encoding.UTF8.GetString(oid), ReadValue(index, ref position)));
+      };
       connection.GetFieldValueWiredEvent += (fieldName, oid) =>
         Encode(GetFieldValueWiredProcess(Encoding.UTF8.GetString(fieldName), Encoding.UTF8.GetString(oid)));
     }
