@@ -25,14 +25,14 @@ namespace PrisaRel.Tests
       return a + b;
     }
 
-    public static string Pick(string value)
-    {
-      return "plain " + value;
-    }
-
     public static string Pick<T>(string value)
     {
       return typeof(T).Name + " " + value;
+    }
+
+    public static string Pick(string value)
+    {
+      return "plain " + value;
     }
 
     public static string Describe(string name, long size)
@@ -86,6 +86,7 @@ namespace PrisaRel.Tests
       Assert.Equal(new object[] { 5 }, Static(_typeId, "Add", 2, 3).Parameters);
       var generic = new Message((byte)Commands.invokeStaticMethod, _typeId, "Pick", "x") { GenericParameters = new object[] { typeof(int) } };
       Assert.Equal(new object[] { "Int32 x" }, new InvokeStaticMethodHandler().HandleCommand(generic, _context, false).Parameters);
+      Assert.Equal(new object[] { "plain x" }, Static(_typeId, "Pick", "x").Parameters);
       // No exact match for (Object, Int32): the one Describe takes null and an Int32 cast to Int64.
       Assert.Equal(new object[] { "nothing of 4" }, Static(_typeId, "Describe", null, 4).Parameters);
       var array = Static(_typeId, "Pair");

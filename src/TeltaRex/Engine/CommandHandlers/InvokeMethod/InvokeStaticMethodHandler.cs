@@ -86,7 +86,7 @@ namespace TeltaRex.Engine.CommandHandlers.InvokeMethod
                                     mi = method;
                                     break;
                                 }
-                                else if (method.GetGenericArguments().Length == genericParameters.Length)
+                                else if (genericParameters != null && method.GetGenericArguments().Length == genericParameters.Length)
                                 {
                                     mi = method;
                                     break;
