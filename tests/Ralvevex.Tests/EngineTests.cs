@@ -62,6 +62,10 @@ namespace PrisaRel.Tests
     }
   }
 
+  public class DerivedCounter : Counter
+  {
+  }
+
   public class EngineTests
   {
     private readonly ClrContext _context = new ClrContext();
@@ -89,6 +93,8 @@ namespace PrisaRel.Tests
       Assert.Equal(new object[] { "plain x" }, Static(_typeId, "Pick", "x").Parameters);
       // No exact match for (Object, Int32): the one Describe takes null and an Int32 cast to Int64.
       Assert.Equal(new object[] { "nothing of 4" }, Static(_typeId, "Describe", null, 4).Parameters);
+      // The same through a derived type: the cast fallback also finds inherited static methods.
+      Assert.Equal(new object[] { "nothing of 4" }, Static(_context.AddType(typeof(DerivedCounter)), "Describe", null, 4).Parameters);
       var array = Static(_typeId, "Pair");
       Assert.Equal((byte)Commands.array, array.MessageTypeId);
       Assert.Equal(new object[] { 1, 2 }, array.Parameters);

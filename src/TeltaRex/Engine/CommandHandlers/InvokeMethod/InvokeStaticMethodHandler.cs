@@ -42,7 +42,7 @@ namespace TeltaRex.Engine.CommandHandlers.InvokeMethod
                 // This can lead to an AmbiguousMatchException when you have type hierarchy.
                 // One thing we can do to handle the exception, is to explicitly check for method types that match our argument types.
                 var overloadMethods =
-                            type.GetMethods()
+                            type.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.FlattenHierarchy)
                                 .Where(m => m.Name == methodName
                                     // The nr. different methods are the same
                                     && m.GetParameters().Length == parametersTypes.Count
@@ -114,10 +114,10 @@ namespace TeltaRex.Engine.CommandHandlers.InvokeMethod
             }
             if (mi == null)
             {
-                // SingleOrDefault throws when two methods share the name and the parameter count,
-                // so this fallback only applies to a name with one such candidate.
+                // SingleOrDefault throws when two static methods share the name and the parameter
+                // count, so this fallback only applies to a name with one such candidate.
                 var overloadMethod = type
-                            .GetMethods()
+                            .GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.FlattenHierarchy)
                             .SingleOrDefault(m => m.Name == methodName
                                     // The nr. different methods are the same
                                     && m.GetParameters().Length == parametersTypes.Count
@@ -153,7 +153,7 @@ namespace TeltaRex.Engine.CommandHandlers.InvokeMethod
                                 mi = overloadMethod;
 
                             }
-                            else if (overloadMethod.GetGenericArguments().Length == genericParameters.Length)
+                            else if (genericParameters != null && overloadMethod.GetGenericArguments().Length == genericParameters.Length)
                             {
                                 mi = overloadMethod;
                             }
