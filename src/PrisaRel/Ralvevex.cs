@@ -34,6 +34,11 @@ namespace PrisaRel
     /// </summary>
     private static List<String> _systemClassLoaderJars = new List<String>();
     private static Boolean _isActivated = false;
+    /// <summary>
+    /// Set while the registries configure themselves, so that their calls don't start the scan
+    /// again.
+    /// </summary>
+    private static Boolean _configuringRegistries = false;
 
 
     /// <summary>
@@ -255,9 +260,11 @@ namespace PrisaRel
       }
       // With no Java home from the argument, the XML file or the environment, every loaded
       // subclass of RalvevexRegistry is built through its public parameterless constructor and
-      // configures itself.
-      if (string.IsNullOrEmpty(_javaHome))
+      // configures itself. A call made from Configure before a Java home is known goes on without
+      // one.
+      if (string.IsNullOrEmpty(_javaHome) && !_configuringRegistries)
       {
+        _configuringRegistries = true;
         //search for configuration registry
         //configure registry by search within all loaded assemblies
         foreach (var t in AppDomain.CurrentDomain.GetAssemblies().SelectMany(p => p.GetTypes()))
@@ -268,6 +275,7 @@ namespace PrisaRel
             myreg.Configure(myreg);
           }
         }
+        _configuringRegistries = false;
       }
       // Created at most once. The jar list is copied at this point.
       if (_gm == null)

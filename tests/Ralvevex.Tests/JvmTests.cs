@@ -24,12 +24,17 @@ namespace PrisaRel.Tests
   }
 
   /// <summary>
-  /// Found by the registry scan when no Java home is known.
+  /// Found by the registry scan when no Java home is known. With the input "reference first" it
+  /// adds a reference before it activates.
   /// </summary>
   public class TestRegistry : RalvevexRegistry
   {
     public override void Configure(IRalvevexRegistry registry)
     {
+      if ((string)AppDomain.CurrentDomain.GetData("input") == "reference first")
+      {
+        registry.AddResourceReference("Ralvevex.Tests.sample.jar");
+      }
       try
       {
         registry.Activate("you@example.com", "NO-KEY", JvmFixture.JavaHome);
@@ -142,11 +147,26 @@ namespace PrisaRel.Tests
     {
       var output = JvmFixture.InNewDomain(null, () =>
       {
+        // The first call builds a JObject subclass.
+        var size = new JavaList().Invoke<int>("size");
         var twice = Ralvevex.GetType("ralvevex.tests.sample.Sample").Invoke<int>("twice", 4);
         AppDomain.CurrentDomain.SetData("output", new object[] {
-          AppDomain.CurrentDomain.GetData("refusal"), AppDomain.CurrentDomain.GetData("library"), twice });
+          AppDomain.CurrentDomain.GetData("refusal"), AppDomain.CurrentDomain.GetData("library"), size, twice });
       });
-      Assert.Equal(new object[] { RalvevexService.Refusal, true, 8 }, output);
+      Assert.Equal(new object[] { RalvevexService.Refusal, true, 0, 8 }, output);
+      // Without a Java home the reference can't start the JVM, and the scan is not run again.
+      output = JvmFixture.InNewDomain("reference first", () =>
+      {
+        try
+        {
+          Ralvevex.GetType("ralvevex.tests.sample.Sample");
+        }
+        catch (RalvevexException e)
+        {
+          AppDomain.CurrentDomain.SetData("output", new object[] { e.Message });
+        }
+      });
+      Assert.StartsWith("The JVM library 'lib/server/libjvm.so' could not be loaded", (string)output[0]);
     }
 
     [Fact]
@@ -171,6 +191,12 @@ namespace PrisaRel.Tests
       return Ralvevex.New(Sample).GetOid();
     }
 
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private static int CastSize(JObject source)
+    {
+      return JObject.Cast<JavaList>(source).Invoke<int>("size");
+    }
+
     /// <summary>
     /// Mono scans stacks conservatively: the frames that held the handle are overwritten.
     /// </summary>
@@ -188,11 +214,16 @@ namespace PrisaRel.Tests
     public void ACollectedJObjectReleasesItsJavaObject()
     {
       var oid = NewSampleOid();
+      JObject list = Ralvevex.New("java.util.ArrayList");
+      list.Invoke("add", "a");
+      Assert.Equal(1, CastSize(list));
       ClearStack();
       GC.Collect();
       GC.WaitForPendingFinalizers();
       var thrown = Assert.Throws<RalvevexException>(() => Ralvevex.GetGateway().GetFieldValue("number", oid));
       Assert.Equal("java.lang.IllegalArgumentException: Unknown object id " + oid, thrown.Message);
+      // A collected cast leaves the Java object to the handle it was cast from.
+      Assert.Equal("a", list.Invoke<string>("get", 0));
     }
   }
 }

@@ -13,6 +13,10 @@ namespace PrisaRel.Api
   {
     private String _oid;
     private IGateway _gatewayManager;
+    /// <summary>
+    /// Set by Cast: the handle that owns the Java object, kept alive as long as this one.
+    /// </summary>
+    private JObject _source;
 
     internal JObject(IGateway gatewayManager, String oid)
     {
@@ -21,20 +25,19 @@ namespace PrisaRel.Api
     }
 
     /// <summary>
-    /// The gateway is read before GetType runs initialize, so Ralvevex must already have created
-    /// it.
+    /// The gateway is read after GetType has run initialize, which creates it when missing.
     /// </summary>
     protected JObject(String typeName)
     {
-      _gatewayManager = Ralvevex.GetGateway();
       JType loadClassResult = Ralvevex.GetType(typeName);
+      _gatewayManager = Ralvevex.GetGateway();
       _oid = _gatewayManager.CreateInstanceInternal(new object[] { }, loadClassResult.GetInt());
     }
 
     protected JObject(String typeName, params object[] parameters)
     {
-      _gatewayManager = Ralvevex.GetGateway();
       JType loadClassResult = Ralvevex.GetType(typeName);
+      _gatewayManager = Ralvevex.GetGateway();
       _oid = _gatewayManager.CreateInstanceInternal(parameters, loadClassResult.GetInt());
     }
 
@@ -78,22 +81,27 @@ namespace PrisaRel.Api
     }
     /// <summary>
     /// Builds T through its public parameterless constructor, then points it at the same Java
-    /// object and gateway as the source.
+    /// object and gateway as the source, which goes on releasing that object.
     /// </summary>
     public static T Cast<T>(JObject source) where T : JObject
     {
       T derived = (T)Activator.CreateInstance(typeof(T));
       derived._oid = source.GetOid();
       derived._gatewayManager = source._gatewayManager;
+      derived._source = source;
       return derived;
     }
 
     /// <summary>
-    /// Releases the Java object when the handle is collected. This runs on the finalizer thread.
+    /// Releases the Java object when the handle is collected, unless the handle is a cast or its
+    /// constructor failed. This runs on the finalizer thread.
     /// </summary>
     ~JObject()
     {
-      _gatewayManager.DisposeObject(_oid);
+      if (_source == null && _oid != null)
+      {
+        _gatewayManager.DisposeObject(_oid);
+      }
     }
   }
 }
