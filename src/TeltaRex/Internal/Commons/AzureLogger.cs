@@ -16,7 +16,7 @@ namespace TeltaRex.Internal.Commons
         static string sharedKey = "YOUR_SHARED_KEY";
 
         // LogName is name of the event type that is being submitted to Azure Monitor
-        static string LogName = string.Format("Ralvevex_v0_al", Assembly.GetAssembly(typeof(AzureLogger)).GetName().Version.ToString().Replace(".", "_"));
+        static string LogName = string.Format("Ralvevex_v{0}_al", Assembly.GetAssembly(typeof(AzureLogger)).GetName().Version.ToString().Replace(".", "_"));
 
         // You can use an optional field to specify the timestamp from the data. If the time field is not specified, Azure Monitor assumes the time is the message ingestion time
         static string TimeStampField = "";

@@ -62,9 +62,14 @@ namespace TeltaRex.Internal.Commons {
               break;
             }
 
-            if (this._collected == this._exceptionsBuffer.Length) {
-              this.forward();
-              this._collected = 0;
+            lock (this._exceptionsBuffer) {
+              if (this._collected == this._exceptionsBuffer.Length) {
+                try {
+                  this.forward();
+                } finally {
+                  this._collected = 0;
+                }
+              }
             }
 
             Thread.Sleep(100);
@@ -78,9 +83,11 @@ namespace TeltaRex.Internal.Commons {
     }
 
     private void collect(Exception ex) {
-      if (this._collected < this._exceptionsBuffer.Length) {
-        this._exceptionsBuffer[this._collected] = ex;
-        this._collected++;
+      lock (this._exceptionsBuffer) {
+        if (this._collected < this._exceptionsBuffer.Length) {
+          this._exceptionsBuffer[this._collected] = ex;
+          this._collected++;
+        }
       }
     }
 
@@ -93,6 +100,9 @@ namespace TeltaRex.Internal.Commons {
       sb.Append("[");
 
       for (var i = 0; i < this._collected; i++) {
+        if (i > 0) {
+          sb.Append(",");
+        }
         sb.Append("{\"Message\":\"");
         // Double quotes become single quotes so a message cannot close the JSON string.
         sb.Append(this._exceptionsBuffer[i].Message.Replace('"', '\''));
@@ -106,16 +116,16 @@ namespace TeltaRex.Internal.Commons {
 
         sb.Append("\"Version\":\"" + this._version + "\",");
 
-        sb.Append("\"Direction\":\".NET to Java\",");
+        sb.Append("\"Direction\":\".NET to Java\"");
 
 
         if (this._exceptionsBuffer[i].StackTrace != null) {
           // Backslashes become forward slashes so Windows paths in the trace do not form JSON
-          // escapes.
-          sb.Append("\"Stacktrace\":\"" + this._exceptionsBuffer[i].StackTrace.Replace('"', '\'').Replace(@"\", "/") + "\"");
+          // escapes, and the line breaks between frames are escaped.
+          sb.Append(",\"Stacktrace\":\"" + this._exceptionsBuffer[i].StackTrace.Replace('"', '\'').Replace(@"\", "/").Replace("\r", "\\r").Replace("\n", "\\n") + "\"");
         }
 
-        sb.Append("},");
+        sb.Append("}");
       }
 
       sb.Append("]");
