@@ -1,5 +1,6 @@
 using PrisaRel.Api;
 using TeltaRex.Api;
+using TeltaRex.Engine.Enums;
 using TeltaRex.Gateway;
 using TeltaRex.Gateway.Communication;
 using TeltaRex.Gateway.Communication.Connections.Jni;
@@ -85,42 +86,39 @@ namespace TeltaRex.Internal.Gateway
         {
             // The wire layout is [type id, constructor arguments...], so the arguments move up by
             // one slot.
-            var parameters2 = new object[parameters.Length + 1];
-            parameters2[0] = destObjectOid;
+            var wireParameters = new object[parameters.Length + 1];
+            wireParameters[0] = destObjectOid;
             for (var i = 0; i < parameters.Length; i++)
             {
-                parameters2[i + 1] = parameters[i];
+                wireParameters[i + 1] = parameters[i];
             }
-            IMessage m = _protocol.ExecuteCommand(new Message(MessageAction.CreateClassInstance, parameters2), false);
-            var obj = m.Parameters[0].ToString();
-            return obj;
+            IMessage m = _protocol.ExecuteCommand(new Message(MessageAction.CreateClassInstance, wireParameters), false);
+            return m.Parameters[0].ToString();
         }
 
         public JObject CreateInstance(object[] parameters, int destObjectOid)
         {
-            var parameters2 = new object[parameters.Length + 1];
-            parameters2[0] = destObjectOid;
+            var wireParameters = new object[parameters.Length + 1];
+            wireParameters[0] = destObjectOid;
             for (var i = 0; i < parameters.Length; i++)
             {
-                parameters2[i + 1] = parameters[i];
+                wireParameters[i + 1] = parameters[i];
             }
-            IMessage m = _protocol.ExecuteCommand(new Message(MessageAction.CreateClassInstance, parameters2), false);
-            var obj = new JObject(this, m.Parameters[0].ToString());
-            return obj;
+            IMessage m = _protocol.ExecuteCommand(new Message(MessageAction.CreateClassInstance, wireParameters), false);
+            return new JObject(this, m.Parameters[0].ToString());
         }
 
         public JEnum CreateEnum(object[] parameters, int destObjectOid)
         {
-            var parameters2 = new object[parameters.Length + 1];
-            parameters2[0] = destObjectOid;
+            var wireParameters = new object[parameters.Length + 1];
+            wireParameters[0] = destObjectOid;
             for (var i = 0; i < parameters.Length; i++)
             {
-                parameters2[i + 1] = parameters[i];
+                wireParameters[i + 1] = parameters[i];
             }
             // The reply's first parameter must already be a JEnum; any other type makes the cast
             // throw.
-            var obj = (JEnum)_protocol.ExecuteCommand(new Message(MessageAction.CreateEnum, parameters2), false).Parameters[0];
-            return obj;
+            return (JEnum)_protocol.ExecuteCommand(new Message(MessageAction.CreateEnum, wireParameters), false).Parameters[0];
         }
 
         public object InvokeMethod(string methodName, string destObjectOid)
@@ -139,48 +137,46 @@ namespace TeltaRex.Internal.Gateway
             {
                 // A cache hit sends [cache id, arguments...]; the engine no longer needs the
                 // object id or the method name.
-                var parameters2 = new object[parameters.Length + 1];
-                parameters2[0] = _cacheIds[key];
+                var cachedCallParameters = new object[parameters.Length + 1];
+                cachedCallParameters[0] = _cacheIds[key];
                 for (var i = 0; i < parameters.Length; i++)
                 {
-                    parameters2[i + 1] = parameters[i];
+                    cachedCallParameters[i + 1] = parameters[i];
                 }
-                IMessage m = _protocol.ExecuteCommand(new Message(MessageAction.CachedInvokeMethodNoArgsDoubleArray, parameters2), false);
-                int? noResult = null;
-                var result1 = ConvertMessageToResultObj(m, ref noResult);
-
-                return result1;
+                IMessage m = _protocol.ExecuteCommand(new Message(MessageAction.CachedInvokeMethodNoArgsDoubleArray, cachedCallParameters), false);
+                int? noCache = null;
+                return ConvertMessageToResultObj(m, ref noCache);
             }
 
             // An uncached call sends [object id, method name, arguments...].
-            var parameters1 = new object[parameters.Length + 2];
-            parameters1[0] = destObjectOid;
-            parameters1[1] = methodName;
+            var wireParameters = new object[parameters.Length + 2];
+            wireParameters[0] = destObjectOid;
+            wireParameters[1] = methodName;
             for (var i = 0; i < parameters.Length; i++)
             {
-                parameters1[i + 2] = parameters[i];
+                wireParameters[i + 2] = parameters[i];
             }
-            IMessage m1;
+            IMessage reply;
 
             if (noArgsAction)
             {
-                m1 = _protocol.ExecuteCommand(new Message(MessageAction.CachedLoadMethodCallNoParams, parameters1), false);
+                reply = _protocol.ExecuteCommand(new Message(MessageAction.CachedLoadMethodCallNoParams, wireParameters), false);
             }
             else
             {
-                m1 = _protocol.ExecuteCommand(new Message(MessageAction.InvokeMethod, parameters1), false);
+                reply = _protocol.ExecuteCommand(new Message(MessageAction.InvokeMethod, wireParameters), false);
             }
 
-            int? result2 = null;
-            var resObj = ConvertMessageToResultObj(m1, ref result2);
+            int? cacheId = null;
+            var result = ConvertMessageToResultObj(reply, ref cacheId);
             // The result is cached only when the reply carried a cache id other than -1. Add
             // throws if the key is already present.
-            if (result2.HasValue && result2.Value != -1)
+            if (cacheId.HasValue && cacheId.Value != -1)
             {
-                _cacheIds.Add(key, result2.Value);
+                _cacheIds.Add(key, cacheId.Value);
             }
 
-            return resObj;
+            return result;
         }
 
         public object InvokeStaticMethod(string methodName, int destObjectOid)
@@ -193,39 +189,42 @@ namespace TeltaRex.Internal.Gateway
 
             // Same layout as instance calls, [type id, method name, arguments...], but static
             // calls are never cached.
-            var parameters1 = new object[parameters.Length + 2];
-            parameters1[0] = destObjectOid;
-            parameters1[1] = methodName;
+            var wireParameters = new object[parameters.Length + 2];
+            wireParameters[0] = destObjectOid;
+            wireParameters[1] = methodName;
             for (var i = 0; i < parameters.Length; i++)
             {
-                parameters1[i + 2] = parameters[i];
+                wireParameters[i + 2] = parameters[i];
             }
-            IMessage m = _protocol.ExecuteCommand(new Message(MessageAction.InvokeStaticMethod, parameters1), false);
+            IMessage m = _protocol.ExecuteCommand(new Message(MessageAction.InvokeStaticMethod, wireParameters), false);
             int? noCache = null;
             return ConvertMessageToResultObj(m, ref noCache);
         }
 
         public object GetFieldValue(string fieldName, string destObjectOid)
         {
-            IMessage m1 = _protocol.ExecuteCommand(new Message(MessageAction.GetField, destObjectOid, fieldName), false);
+            IMessage m = _protocol.ExecuteCommand(new Message(MessageAction.GetField, destObjectOid, fieldName), false);
             int? noCache = null;
-            return (ConvertMessageToResultObj(m1, ref noCache));
+            return ConvertMessageToResultObj(m, ref noCache);
         }
         public object SetFieldValue(string fieldName, object fieldValue, string destObjectOid)
         {
-            IMessage m1 = _protocol.ExecuteCommand(new Message(MessageAction.SetField, destObjectOid, fieldName, fieldValue), false); int? noCache = null;
-            return (ConvertMessageToResultObj(m1, ref noCache));
+            IMessage m = _protocol.ExecuteCommand(new Message(MessageAction.SetField, destObjectOid, fieldName, fieldValue), false);
+            int? noCache = null;
+            return ConvertMessageToResultObj(m, ref noCache);
         }
 
         public object GetStaticFieldValue(string fieldName, int destObjectOid)
         {
-            IMessage m1 = _protocol.ExecuteCommand(new Message(MessageAction.GetStaticField, destObjectOid, fieldName), false); int? noCache = null;
-            return (ConvertMessageToResultObj(m1, ref noCache));
+            IMessage m = _protocol.ExecuteCommand(new Message(MessageAction.GetStaticField, destObjectOid, fieldName), false);
+            int? noCache = null;
+            return ConvertMessageToResultObj(m, ref noCache);
         }
         public object SetStaticFieldValue(string fieldName, object fieldValue, int destObjectOid)
         {
-            IMessage m1 = _protocol.ExecuteCommand(new Message(MessageAction.SetStaticField, destObjectOid, fieldName, fieldValue), false); int? noCache = null;
-            return (ConvertMessageToResultObj(m1, ref noCache));
+            IMessage m = _protocol.ExecuteCommand(new Message(MessageAction.SetStaticField, destObjectOid, fieldName, fieldValue), false);
+            int? noCache = null;
+            return ConvertMessageToResultObj(m, ref noCache);
         }
 
         public object DisposeObject(string objectOid)
@@ -250,8 +249,7 @@ namespace TeltaRex.Internal.Gateway
         {
             if (msg.MessageTypeId == (int)ReturnType.ReferenceValue)
             {
-                var obj = new JObject(this, msg.Parameters[0].ToString());
-                return obj;
+                return new JObject(this, msg.Parameters[0].ToString());
             }
             if (msg.MessageTypeId == (int)ReturnType.ReferencesArray)
             {
@@ -274,10 +272,9 @@ namespace TeltaRex.Internal.Gateway
             }
             if (msg.MessageTypeId == (int)ReturnType.ByteArray)
             {
-                var result = msg.Parameters;
-                return result;
+                return msg.Parameters;
             }
-            if (msg.MessageTypeId == 36)
+            if (msg.MessageTypeId == (int)Commands.mixedArrayWithCacheId)
             {
                 // The last parameter is the cache id, so it is left out of the returned array.
                 var result = new object[msg.Parameters.Length - 1];
@@ -288,13 +285,12 @@ namespace TeltaRex.Internal.Gateway
                 cacheId = (int)msg.Parameters[msg.Parameters.Length - 1];
                 return result;
             }
-            if (msg.MessageTypeId == 33)
+            if (msg.MessageTypeId == (int)Commands.instanceReferenceWithCacheId)
             {
                 cacheId = (int)msg.Parameters[msg.Parameters.Length - 1];
-                var obj = new JObject(this, msg.Parameters[0].ToString());
-                return obj;
+                return new JObject(this, msg.Parameters[0].ToString());
             }
-            if (msg.MessageTypeId == 34)
+            if (msg.MessageTypeId == (int)Commands.instanceReferenceArrayWithCacheId)
             {
                 cacheId = (int)msg.Parameters[msg.Parameters.Length - 1];
                 var objs = new JObject[msg.Parameters.Length - 1];
@@ -313,7 +309,7 @@ namespace TeltaRex.Internal.Gateway
                 return objs;
             }
 
-            if (msg.MessageTypeId == 35)
+            if (msg.MessageTypeId == (int)Commands.valueWithCacheId)
             {
                 cacheId = (int)msg.Parameters[msg.Parameters.Length - 1];
                 return msg.Parameters[0];
