@@ -314,14 +314,14 @@ namespace PrisaRel
     {
       initialize();
       JType loadClassResult = GetType(typeName);
-      return _gm.CreateInstance(loadClassResult.GetInt());
+      return _gm.CreateInstance(loadClassResult.GetClassId());
     }
 
     public static JObject New(string typeName, params object[] parameters)
     {
       initialize();
       JType loadClassResult = GetType(typeName);
-      return _gm.CreateInstance(parameters, loadClassResult.GetInt());
+      return _gm.CreateInstance(parameters, loadClassResult.GetClassId());
     }
     /// <summary>
     /// The constant name is sent as the only argument, together with the enum class id.
@@ -330,7 +330,7 @@ namespace PrisaRel
     {
       initialize();
       JType loadClassResult = GetType(enumTypeName);
-      return _gm.CreateEnum(new object[] { enumValue }, loadClassResult.GetInt());
+      return _gm.CreateEnum(new object[] { enumValue }, loadClassResult.GetClassId());
     }
 
     public static JType GetType(string typeName)

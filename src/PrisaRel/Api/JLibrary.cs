@@ -11,13 +11,13 @@ namespace PrisaRel.Api
   /// </summary>
   public class JLibrary
   {
-    private readonly int _oid;
+    private readonly int _libraryId;
     private readonly IGateway _gatewayManager;
     private readonly String _path;
 
-    internal JLibrary(IGateway gatewayManager, int oid, string path)
+    internal JLibrary(IGateway gatewayManager, int libraryId, string path)
     {
-      _oid = oid;
+      _libraryId = libraryId;
       _gatewayManager = gatewayManager;
       _path = path;
     }

@@ -31,14 +31,14 @@ namespace PrisaRel.Api
     {
       JType loadClassResult = Ralvevex.GetType(typeName);
       _gatewayManager = Ralvevex.GetGateway();
-      _oid = _gatewayManager.CreateInstanceInternal(new object[] { }, loadClassResult.GetInt());
+      _oid = _gatewayManager.CreateInstanceInternal(new object[] { }, loadClassResult.GetClassId());
     }
 
     protected JObject(String typeName, params object[] parameters)
     {
       JType loadClassResult = Ralvevex.GetType(typeName);
       _gatewayManager = Ralvevex.GetGateway();
-      _oid = _gatewayManager.CreateInstanceInternal(parameters, loadClassResult.GetInt());
+      _oid = _gatewayManager.CreateInstanceInternal(parameters, loadClassResult.GetClassId());
     }
 
     internal String GetOid()

@@ -9,13 +9,13 @@ namespace PrisaRel.Api
   /// </summary>
   public class JType
   {
-    private readonly int _oid;
+    private readonly int _classId;
     private readonly IGateway _gatewayManager;
     private readonly string _typeName;
 
-    internal JType(IGateway gatewayManager, int oid, string typeName)
+    internal JType(IGateway gatewayManager, int classId, string typeName)
     {
-      _oid = oid;
+      _classId = classId;
       _gatewayManager = gatewayManager;
       _typeName = typeName;
     }
@@ -23,34 +23,34 @@ namespace PrisaRel.Api
     /// <summary>
     /// The class id that New and Enum pass to the gateway.
     /// </summary>
-    internal int GetInt()
+    internal int GetClassId()
     {
-      return _oid;
+      return _classId;
     }
 
     public T Invoke<T>(String methodName)
     {
-      return (T)_gatewayManager.InvokeStaticMethod(methodName, _oid);
+      return (T)_gatewayManager.InvokeStaticMethod(methodName, _classId);
     }
 
     public T Invoke<T>(String methodName, params object[] parameters)
     {
-      return (T)_gatewayManager.InvokeStaticMethod(methodName, parameters, _oid);
+      return (T)_gatewayManager.InvokeStaticMethod(methodName, parameters, _classId);
     }
 
     public void Invoke(String methodName)
     {
-      _gatewayManager.InvokeStaticMethod(methodName, _oid);
+      _gatewayManager.InvokeStaticMethod(methodName, _classId);
     }
 
     public void Invoke(String methodName, params object[] parameters)
     {
-      _gatewayManager.InvokeStaticMethod(methodName, parameters, _oid);
+      _gatewayManager.InvokeStaticMethod(methodName, parameters, _classId);
     }
 
     public T Get<T>(String fieldName)
     {
-      return (T)_gatewayManager.GetStaticFieldValue(fieldName, _oid);
+      return (T)_gatewayManager.GetStaticFieldValue(fieldName, _classId);
     }
 
     /// <summary>
@@ -58,7 +58,7 @@ namespace PrisaRel.Api
     /// </summary>
     public JType Set(String fieldName, object value)
     {
-      _gatewayManager.SetStaticFieldValue(fieldName, value, _oid);
+      _gatewayManager.SetStaticFieldValue(fieldName, value, _classId);
       return this;
     }
 

@@ -21,32 +21,32 @@ namespace TeltaRex.Internal
 
     JType LoadClass(string className);
 
-    JObject CreateInstance(int destObjectOid);
+    JObject CreateInstance(int destClassId);
 
     /// <summary>
     /// Returns only the new object's id, for JObject subclasses that keep their own wrapper.
     /// </summary>
-    String CreateInstanceInternal(object[] parameters, int destObjectOid);
+    String CreateInstanceInternal(object[] parameters, int destClassId);
 
-    JObject CreateInstance(object[] parameters, int destObjectOid);
+    JObject CreateInstance(object[] parameters, int destClassId);
 
-    TeltaRex.Api.JEnum CreateEnum(object[] parameters, int destObjectOid);
+    TeltaRex.Api.JEnum CreateEnum(object[] parameters, int destClassId);
 
     object InvokeMethod(String methodName, String destObjectOid);
 
     object InvokeMethod(String methodName, object[] parameters, String destObjectOid);
 
-    object InvokeStaticMethod(String methodName, int destObjectOid);
+    object InvokeStaticMethod(String methodName, int destClassId);
 
-    object InvokeStaticMethod(String methodName, object[] parameters, int destObjectOid);
+    object InvokeStaticMethod(String methodName, object[] parameters, int destClassId);
 
     object GetFieldValue(String fieldName, String destObjectOid);
 
     object SetFieldValue(String fieldName, object fieldValue, String destObjectOid);
 
-    object GetStaticFieldValue(String fieldName, int destObjectOid);
+    object GetStaticFieldValue(String fieldName, int destClassId);
 
-    object SetStaticFieldValue(String fieldName, object fieldValue, int destObjectOid);
+    object SetStaticFieldValue(String fieldName, object fieldValue, int destClassId);
 
     object DisposeObject(String objectOid);
 

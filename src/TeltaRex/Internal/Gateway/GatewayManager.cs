@@ -77,17 +77,17 @@ namespace TeltaRex.Internal.Gateway
         }
         
 
-        public JObject CreateInstance(int destObjectOid)
+        public JObject CreateInstance(int destClassId)
         {
-            return this.CreateInstance(new object[] { }, destObjectOid);
+            return this.CreateInstance(new object[] { }, destClassId);
         }
 
-        public string CreateInstanceInternal(object[] parameters, int destObjectOid)
+        public string CreateInstanceInternal(object[] parameters, int destClassId)
         {
             // The wire layout is [type id, constructor arguments...], so the arguments move up by
             // one slot.
             var wireParameters = new object[parameters.Length + 1];
-            wireParameters[0] = destObjectOid;
+            wireParameters[0] = destClassId;
             for (var i = 0; i < parameters.Length; i++)
             {
                 wireParameters[i + 1] = parameters[i];
@@ -96,10 +96,10 @@ namespace TeltaRex.Internal.Gateway
             return m.Parameters[0].ToString();
         }
 
-        public JObject CreateInstance(object[] parameters, int destObjectOid)
+        public JObject CreateInstance(object[] parameters, int destClassId)
         {
             var wireParameters = new object[parameters.Length + 1];
-            wireParameters[0] = destObjectOid;
+            wireParameters[0] = destClassId;
             for (var i = 0; i < parameters.Length; i++)
             {
                 wireParameters[i + 1] = parameters[i];
@@ -108,10 +108,10 @@ namespace TeltaRex.Internal.Gateway
             return new JObject(this, m.Parameters[0].ToString());
         }
 
-        public JEnum CreateEnum(object[] parameters, int destObjectOid)
+        public JEnum CreateEnum(object[] parameters, int destClassId)
         {
             var wireParameters = new object[parameters.Length + 1];
-            wireParameters[0] = destObjectOid;
+            wireParameters[0] = destClassId;
             for (var i = 0; i < parameters.Length; i++)
             {
                 wireParameters[i + 1] = parameters[i];
@@ -179,18 +179,18 @@ namespace TeltaRex.Internal.Gateway
             return result;
         }
 
-        public object InvokeStaticMethod(string methodName, int destObjectOid)
+        public object InvokeStaticMethod(string methodName, int destClassId)
         {
-            return this.InvokeStaticMethod(methodName, new object[] { }, destObjectOid);
+            return this.InvokeStaticMethod(methodName, new object[] { }, destClassId);
         }
 
-        public object InvokeStaticMethod(string methodName, object[] parameters, int destObjectOid)
+        public object InvokeStaticMethod(string methodName, object[] parameters, int destClassId)
         {
 
             // Same layout as instance calls, [type id, method name, arguments...], but static
             // calls are never cached.
             var wireParameters = new object[parameters.Length + 2];
-            wireParameters[0] = destObjectOid;
+            wireParameters[0] = destClassId;
             wireParameters[1] = methodName;
             for (var i = 0; i < parameters.Length; i++)
             {
@@ -214,15 +214,15 @@ namespace TeltaRex.Internal.Gateway
             return ConvertMessageToResultObj(m, ref noCache);
         }
 
-        public object GetStaticFieldValue(string fieldName, int destObjectOid)
+        public object GetStaticFieldValue(string fieldName, int destClassId)
         {
-            IMessage m = _protocol.ExecuteCommand(new Message(MessageAction.GetStaticField, destObjectOid, fieldName), false);
+            IMessage m = _protocol.ExecuteCommand(new Message(MessageAction.GetStaticField, destClassId, fieldName), false);
             int? noCache = null;
             return ConvertMessageToResultObj(m, ref noCache);
         }
-        public object SetStaticFieldValue(string fieldName, object fieldValue, int destObjectOid)
+        public object SetStaticFieldValue(string fieldName, object fieldValue, int destClassId)
         {
-            IMessage m = _protocol.ExecuteCommand(new Message(MessageAction.SetStaticField, destObjectOid, fieldName, fieldValue), false);
+            IMessage m = _protocol.ExecuteCommand(new Message(MessageAction.SetStaticField, destClassId, fieldName, fieldValue), false);
             int? noCache = null;
             return ConvertMessageToResultObj(m, ref noCache);
         }
