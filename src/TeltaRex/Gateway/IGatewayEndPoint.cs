@@ -1,5 +1,3 @@
-using Message = System.Object;
-
 namespace TeltaRex.Gateway
 {
     /// <summary>
@@ -8,12 +6,12 @@ namespace TeltaRex.Gateway
     /// </summary>
     internal interface IGatewayEndPoint
   {
-    IResultMessage SetStaticFieldValue(Message[] parameters);
-    IResultMessage GetStaticFieldValue(Message[] parameters);
-    IResultMessage SetFieldValue(Message[] parameters);
-    IResultMessage GetFieldValue(Message[] parameters);
-    IResultMessage CreateInstance(Message[] parameters);
-    IResultMessage LoadClass(Message[] parameters, Message[] genericParameters);
-    IResultMessage LoadAssembly(Message[] parameters);
+    IResultMessage SetStaticFieldValue(object[] parameters);
+    IResultMessage GetStaticFieldValue(object[] parameters);
+    IResultMessage SetFieldValue(object[] parameters);
+    IResultMessage GetFieldValue(object[] parameters);
+    IResultMessage CreateInstance(object[] parameters);
+    IResultMessage LoadClass(object[] parameters, object[] genericParameters);
+    IResultMessage LoadAssembly(object[] parameters);
   }
 }

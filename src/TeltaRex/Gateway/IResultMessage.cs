@@ -1,13 +1,12 @@
 using System;
 
 namespace TeltaRex.Gateway {
-  using Message = System.Object;
   /// <summary>
   /// Adds the values of by-reference arguments and a nullable cached action id.
   /// </summary>
   internal interface IResultMessage : IMessage
   {
-    Message[] ByRefValues { get; set; }
+    object[] ByRefValues { get; set; }
 
     void SetByRefValues(Object[] byRefValues);
     int? CachedActionId { get; set; }
