@@ -19,13 +19,13 @@ namespace TeltaRex.Gateway
     object ProcessCommand(object command);
     byte[] GetValueByIndexWired(byte[] destObjOid, byte[] index);
     byte[] GetFieldValueWired(byte[] fieldName, byte[] destObjOid);
-    object ExecuteCommand(object command, bool detechThread = false);
+    object ExecuteCommand(object command, bool detachThread = false);
     void ExecuteCallBack(Object command);
     object ExecuteCallBackWithResult(Object command);
     void Close();
     bool IsJVMRunning();
 
-    void DetechCurrentThread();
+    void DetachCurrentThread();
 
     event MessageArrivedHandler MessageArrived;
 

@@ -2,7 +2,7 @@ namespace TeltaRex.Gateway
 {
   internal delegate IResultMessage GetFieldValueWiredProtocolHandler(string fieldName, string destObjOid);
 
-  internal delegate IResultMessage GetIndexByValueWiredProtocolHandler(string destObjOid, object index);
+  internal delegate IResultMessage GetValueByIndexWiredProtocolHandler(string destObjOid, object index);
 
   internal delegate IResultMessage ProtocolMessageArrivedHandler(IMessage message);
 
@@ -20,7 +20,7 @@ namespace TeltaRex.Gateway
 
     event ProtocolMessageArrivedHandler CommandToProcess;
 
-    event GetIndexByValueWiredProtocolHandler GetIndexByValueWiredProcess;
+    event GetValueByIndexWiredProtocolHandler GetValueByIndexWiredProcess;
 
     event GetFieldValueWiredProtocolHandler GetFieldValueWiredProcess;
   }

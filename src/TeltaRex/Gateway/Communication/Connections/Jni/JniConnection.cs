@@ -188,10 +188,10 @@ namespace TeltaRex.Gateway.Communication.Connections.Jni
     }
 
     /// <summary>
-    /// Hands the command's bytes to the JVM side and returns its answer. With detechThread the
+    /// Hands the command's bytes to the JVM side and returns its answer. With detachThread the
     /// calling thread is detached afterwards.
     /// </summary>
-    public object ExecuteCommand(object command, bool detechThread = false)
+    public object ExecuteCommand(object command, bool detachThread = false)
     {
       lock (Sync)
       {
@@ -215,7 +215,7 @@ namespace TeltaRex.Gateway.Communication.Connections.Jni
         }
         finally
         {
-          if (detechThread)
+          if (detachThread)
           {
             _detachCurrentThread(_vm);
           }
@@ -257,7 +257,7 @@ namespace TeltaRex.Gateway.Communication.Connections.Jni
       return _running;
     }
 
-    public void DetechCurrentThread()
+    public void DetachCurrentThread()
     {
       _detachCurrentThread(_vm);
     }

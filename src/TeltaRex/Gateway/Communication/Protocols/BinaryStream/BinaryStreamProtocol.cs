@@ -33,7 +33,7 @@ namespace TeltaRex.Gateway.Communication.Protocols.BinaryStream
       connection.GetValueByIndexWiredEvent += (oid, index) =>
       {
         var position = 0;
-        return Encode(GetIndexByValueWiredProcess(Encoding.UTF8.GetString(oid), ReadValue(index, ref position)));
+        return Encode(GetValueByIndexWiredProcess(Encoding.UTF8.GetString(oid), ReadValue(index, ref position)));
       };
       connection.GetFieldValueWiredEvent += (fieldName, oid) =>
         Encode(GetFieldValueWiredProcess(Encoding.UTF8.GetString(fieldName), Encoding.UTF8.GetString(oid)));
@@ -42,7 +42,7 @@ namespace TeltaRex.Gateway.Communication.Protocols.BinaryStream
     public IConnection Connection { get; private set; }
 
     public event ProtocolMessageArrivedHandler CommandToProcess;
-    public event GetIndexByValueWiredProtocolHandler GetIndexByValueWiredProcess;
+    public event GetValueByIndexWiredProtocolHandler GetValueByIndexWiredProcess;
     public event GetFieldValueWiredProtocolHandler GetFieldValueWiredProcess;
 
     public IMessage ExecuteCommand(IMessage command, bool detachThread = false)
