@@ -271,8 +271,8 @@ namespace PrisaRel
         {
           if (t.IsSubclassOf(typeof(RalvevexRegistry)))
           {
-            var myreg = (RalvevexRegistry)Activator.CreateInstance(t);
-            myreg.Configure(myreg);
+            var registry = (RalvevexRegistry)Activator.CreateInstance(t);
+            registry.Configure(registry);
           }
         }
         _configuringRegistries = false;

@@ -39,8 +39,8 @@ namespace TeltaRex.Internal.Commons {
       AppDomain.CurrentDomain.DomainUnload += new EventHandler((s, a) => {
         try {
           // Ticks divided by TicksPerMillisecond give milliseconds: 25,000,000 ticks become 2500.
-          var timeInSec = (DateTime.UtcNow.Ticks - this._sessionStartTime) / TimeSpan.TicksPerMillisecond;
-          this.collect(new Exception("Session " + this._sessionUid + " finished in: " + timeInSec + " millis."));
+          var timeInMillis = (DateTime.UtcNow.Ticks - this._sessionStartTime) / TimeSpan.TicksPerMillisecond;
+          this.collect(new Exception("Session " + this._sessionUid + " finished in: " + timeInMillis + " millis."));
           this.forward();
         }
         catch {
