@@ -23,7 +23,7 @@ namespace PrisaRel.Api
 
     public JLibrary AddReference(string pathOrJarName)
     {
-      return (JLibrary)Ralvevex.AddReference(pathOrJarName);
+      return Ralvevex.AddReference(pathOrJarName);
     }
 
     /// <summary>
@@ -32,7 +32,7 @@ namespace PrisaRel.Api
     /// </summary>
     public JLibrary AddResourceReference(string resourceNameWithNamespace)
     {
-      return (JLibrary)Ralvevex.AddReference(ResourcesHelper.ExtractEmbeddedResource(
+      return Ralvevex.AddReference(ResourcesHelper.ExtractEmbeddedResource(
         Assembly.GetAssembly(GetType()), resourceNameWithNamespace));
     }
 

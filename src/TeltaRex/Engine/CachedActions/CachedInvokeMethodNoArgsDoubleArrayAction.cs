@@ -45,8 +45,7 @@ namespace TeltaRex.Engine.CachedActions
             else
             {
                 object targetObject = LoadTargetObject(oid, context);
-                object result = InvokeMethod(targetObject, _method, context);
-                return result;
+                return InvokeMethod(targetObject, _method, context);
             }            
         }
 
@@ -95,9 +94,7 @@ namespace TeltaRex.Engine.CachedActions
         {
             // A null argument array is what MethodInfo.Invoke expects for a method without
             // parameters.
-            var resultObj = mi.Invoke(targetObject, null);
-
-            return resultObj;
+            return mi.Invoke(targetObject, null);
         }
 
         protected object LoadTargetObject(object id, ClrContext context)

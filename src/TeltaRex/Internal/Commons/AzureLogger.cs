@@ -77,7 +77,7 @@ namespace TeltaRex.Internal.Commons
                 client.Headers.Add("Content-Type", "application/json");
                 var uri = new Uri(url);
 
-                var response = client.UploadData(uri, "POST", Encoding.UTF8.GetBytes(json));
+                client.UploadData(uri, "POST", Encoding.UTF8.GetBytes(json));
             }
             catch (Exception)
             {
